@@ -47,33 +47,41 @@ namespace ReleaseTools
         /// </summary>
         private async void DownloadExecute( object sender, ExecutedRoutedEventArgs e )
         {
-            string rootPath = string.Empty;
-
-            ReleaseListWindow win = new ReleaseListWindow(true);
-            win.Title = "Select Release";
-            win.MultiSelect = false;
-            win.Description = "Select a release from the list below and click OK to load event logs from it";
-            if ((win.ShowDialog() != true) || (string.IsNullOrEmpty(win.SelectedRelease)))
+            try
             {
-                return;
+                string rootPath = string.Empty;
+
+                ReleaseListWindow win = new ReleaseListWindow(true);
+                win.Title = "Select Release";
+                win.MultiSelect = false;
+                win.Description = "Select a release from the list below and click OK to load event logs from it";
+                if ((win.ShowDialog() != true) || (string.IsNullOrEmpty(win.SelectedRelease)))
+                {
+                    return;
+                }
+
+                // Device paths use forward slashes; a release name "R1" gives
+                // "/mnt/sd/Data/R1/events".
+                rootPath = string.Format("/mnt/sd/Data/{0}/events", win.SelectedRelease);
+
+                this.Cursor = Cursors.Wait;
+
+                // The copy runs on a worker thread so the UI stays responsive while the wait cursor
+                // shows.
+                await Task.Run(()=>
+                {   
+                    SharedServices.Scp2.SynchronizeFolders_TargetToLocal(rootPath, m_strDownloadFolder);                
+                });
+
+                // Reached only if the copy returns normally; on an exception the catch below says
+                // why and puts the cursor back.
+                this.Cursor = Cursors.Arrow;
             }
-
-            // Device paths use forward slashes; a release name "R1" gives
-            // "/mnt/sd/Data/R1/events".
-            rootPath = string.Format("/mnt/sd/Data/{0}/events", win.SelectedRelease);
-
-            this.Cursor = Cursors.Wait;
-
-            // The copy runs on a worker thread so the UI stays responsive while the wait cursor
-            // shows.
-            await Task.Run(()=>
-            {   
-                SharedServices.Scp2.SynchronizeFolders_TargetToLocal(rootPath, m_strDownloadFolder);                
-            });
-
-            // Reached only if the copy returns normally; an exception from the task leaves the
-            // wait cursor in place.
-            this.Cursor = Cursors.Arrow;
+            catch (Exception ex)
+            {
+                SharedServices.UpdateStatusMessage(string.Format("Downloading the event log failed: {0}", ex.Message));
+                this.Cursor = Cursors.Arrow;
+            }
         }
 
         private void OnBrowse( object sender, RoutedEventArgs e )

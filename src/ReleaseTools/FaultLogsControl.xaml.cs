@@ -28,93 +28,101 @@ namespace ReleaseTools
 
         private void OnBtnUpdate( object sender, RoutedEventArgs e )
         {           
-            // The cursor is reset on both exit paths below, so any new early return must restore
-            // it too.
-            this.Cursor = Cursors.Wait;
-
-            string rootPath = string.Empty;
-
-            ReleaseListWindow win = new ReleaseListWindow(true);
-            win.Title = "Select Release";
-            win.MultiSelect = false;
-            win.Description = "Select a release from the list below and click OK to load fault logs from it";
-
-            if ( (win.ShowDialog() != true) || (string.IsNullOrEmpty(win.SelectedRelease)) )
+            try
             {
-                this.Cursor = Cursors.Arrow;
-                return;
-            }            
+                // The cursor is reset on every exit path below, so any new early return must restore
+                // it too.
+                this.Cursor = Cursors.Wait;
+
+                string rootPath = string.Empty;
+
+                ReleaseListWindow win = new ReleaseListWindow(true);
+                win.Title = "Select Release";
+                win.MultiSelect = false;
+                win.Description = "Select a release from the list below and click OK to load fault logs from it";
+
+                if ( (win.ShowDialog() != true) || (string.IsNullOrEmpty(win.SelectedRelease)) )
+                {
+                    this.Cursor = Cursors.Arrow;
+                    return;
+                }            
             
-            // The trailing slash matters: the folder names below are appended directly, giving
-            // "/mnt/sd/Data/R1/fw_fault_logs".
-            rootPath = string.Format("/mnt/sd/Data/{0}/", win.SelectedRelease);
+                // The trailing slash matters: the folder names below are appended directly, giving
+                // "/mnt/sd/Data/R1/fw_fault_logs".
+                rootPath = string.Format("/mnt/sd/Data/{0}/", win.SelectedRelease);
 
-            if (!string.IsNullOrWhiteSpace(rootPath))
-            {
-                // Clearing and rebuilding the groups drops any earlier selections from a previous
-                // release.
-                m_faultlogs.FaultLogs.Clear();
+                if (!string.IsNullOrWhiteSpace(rootPath))
+                {
+                    // Clearing and rebuilding the groups drops any earlier selections from a previous
+                    // release.
+                    m_faultlogs.FaultLogs.Clear();
 
-                // Groups are added before they are filled; being observable, the tree shows items
-                // as they arrive.
-                FaultLogCollection dcbLogs = new FaultLogCollection("DCB Fault Logs");
-                FaultLogCollection igbtLogs = new FaultLogCollection("IGBT Fault Logs");
-                FaultLogCollection swLogs = new FaultLogCollection("SW Fault Logs");
+                    // Groups are added before they are filled; being observable, the tree shows items
+                    // as they arrive.
+                    FaultLogCollection dcbLogs = new FaultLogCollection("DCB Fault Logs");
+                    FaultLogCollection igbtLogs = new FaultLogCollection("IGBT Fault Logs");
+                    FaultLogCollection swLogs = new FaultLogCollection("SW Fault Logs");
 
-                m_faultlogs.FaultLogs.Add(dcbLogs);
-                m_faultlogs.FaultLogs.Add(igbtLogs);
-                m_faultlogs.FaultLogs.Add(swLogs);
+                    m_faultlogs.FaultLogs.Add(dcbLogs);
+                    m_faultlogs.FaultLogs.Add(igbtLogs);
+                    m_faultlogs.FaultLogs.Add(swLogs);
                 
-                string path = string.Format("{0}{1}", rootPath, "fw_fault_logs");
-                IReadOnlyCollection<string> faultLogs = SharedServices.Scp2.GetFileList(path);
-                // Files in fw_fault_logs are sorted by name prefix; the match is case-sensitive
-                // and other names are ignored.
-                foreach (var fl in faultLogs)
-                {
-                    if (fl.StartsWith("Dcb"))
+                    string path = string.Format("{0}{1}", rootPath, "fw_fault_logs");
+                    IReadOnlyCollection<string> faultLogs = SharedServices.Scp2.GetFileList(path);
+                    // Files in fw_fault_logs are sorted by name prefix; the match is case-sensitive
+                    // and other names are ignored.
+                    foreach (var fl in faultLogs)
+                    {
+                        if (fl.StartsWith("Dcb"))
+                        {
+                            FaultLogWrapper nlog = new FaultLogWrapper();
+                            nlog.Name = fl;
+                            nlog.Type = FaultLogType.DCB;
+                            nlog.Path = string.Format("{0}/{1}", path, fl);
+                            dcbLogs.FaultLogs.Add(nlog);
+                        }
+                        else if (fl.StartsWith("Igbt"))
+                        {
+                            FaultLogWrapper nlog = new FaultLogWrapper();
+                            nlog.Name = fl;
+                            nlog.Type = FaultLogType.IGBT;
+                            nlog.Path = string.Format("{0}/{1}", path, fl);
+                            igbtLogs.FaultLogs.Add(nlog);
+                        }
+                    }
+
+                    // Motor fault logs are listed under the SW group together with the sw_fault_logs
+                    // files.
+                    path = string.Format("{0}{1}", rootPath, "motor_fault_logs");
+                    faultLogs = SharedServices.Scp2.GetFileList(path);
+                    foreach (var fl in faultLogs)
                     {
                         FaultLogWrapper nlog = new FaultLogWrapper();
                         nlog.Name = fl;
-                        nlog.Type = FaultLogType.DCB;
+                        nlog.Type = FaultLogType.SW;
                         nlog.Path = string.Format("{0}/{1}", path, fl);
-                        dcbLogs.FaultLogs.Add(nlog);
+                        swLogs.FaultLogs.Add(nlog);
                     }
-                    else if (fl.StartsWith("Igbt"))
+
+                    path = string.Format("{0}{1}", rootPath, "sw_fault_logs");
+                    faultLogs = SharedServices.Scp2.GetFileList(path);
+                    foreach (var fl in faultLogs)
                     {
                         FaultLogWrapper nlog = new FaultLogWrapper();
                         nlog.Name = fl;
-                        nlog.Type = FaultLogType.IGBT;
+                        nlog.Type = FaultLogType.SW;
                         nlog.Path = string.Format("{0}/{1}", path, fl);
-                        igbtLogs.FaultLogs.Add(nlog);
+                        swLogs.FaultLogs.Add(nlog);
                     }
                 }
 
-                // Motor fault logs are listed under the SW group together with the sw_fault_logs
-                // files.
-                path = string.Format("{0}{1}", rootPath, "motor_fault_logs");
-                faultLogs = SharedServices.Scp2.GetFileList(path);
-                foreach (var fl in faultLogs)
-                {
-                    FaultLogWrapper nlog = new FaultLogWrapper();
-                    nlog.Name = fl;
-                    nlog.Type = FaultLogType.SW;
-                    nlog.Path = string.Format("{0}/{1}", path, fl);
-                    swLogs.FaultLogs.Add(nlog);
-                }
-
-                path = string.Format("{0}{1}", rootPath, "sw_fault_logs");
-                faultLogs = SharedServices.Scp2.GetFileList(path);
-                foreach (var fl in faultLogs)
-                {
-                    FaultLogWrapper nlog = new FaultLogWrapper();
-                    nlog.Name = fl;
-                    nlog.Type = FaultLogType.SW;
-                    nlog.Path = string.Format("{0}/{1}", path, fl);
-                    swLogs.FaultLogs.Add(nlog);
-                }
+                this.Cursor = Cursors.Arrow;
             }
-
-            this.Cursor = Cursors.Arrow;
+            catch (Exception ex)
+            {
+                SharedServices.UpdateStatusMessage(string.Format("Loading the fault logs failed: {0}", ex.Message));
+                this.Cursor = Cursors.Arrow;
+            }
         }
         
         /// <summary>
@@ -250,8 +258,12 @@ namespace ReleaseTools
                     progress.Close();
                     progress = null;
                 }
+                SharedServices.UpdateStatusMessage("Done");
             }
-            catch (Exception ) { }
+            catch (Exception ex)
+            {
+                SharedServices.UpdateStatusMessage(string.Format("Downloading the fault logs failed: {0}", ex.Message));
+            }
             finally
             {
                 if (progress != null)
@@ -259,7 +271,6 @@ namespace ReleaseTools
                     progress.Close();
                     progress = null;
                 }
-                SharedServices.UpdateStatusMessage("Done");
             }
         }
 

@@ -23,7 +23,7 @@ namespace ReleaseTools
 
     /// <summary>
     /// Set on the UI thread before an awaited target operation and cleared after it, so every
-    /// CanExecute handler in this control disables the buttons while one runs. It is not cleared if
+    /// CanExecute handler in this control disables the buttons while one runs. It is also cleared if
     /// the awaited call throws.
     /// </summary>
     bool m_bBusy;
@@ -50,13 +50,22 @@ namespace ReleaseTools
     /// </summary>
     async void RebootCommandExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      m_bBusy = true;
-      this.Cursor = Cursors.Wait;
-      SharedServices.UpdateStatusMessage("Rebooting target");
-      await Task.Run(() => { SharedServices.Scp2.Reboot(); });
-      this.Cursor = Cursors.Arrow;
-      SharedServices.UpdateStatusMessage("Done");
-      m_bBusy = false;
+      try
+      {
+        m_bBusy = true;
+        this.Cursor = Cursors.Wait;
+        SharedServices.UpdateStatusMessage("Rebooting target");
+        await Task.Run(() => { SharedServices.Scp2.Reboot(); });
+        this.Cursor = Cursors.Arrow;
+        SharedServices.UpdateStatusMessage("Done");
+        m_bBusy = false;
+      }
+      catch (Exception ex)
+      {
+        SharedServices.UpdateStatusMessage(string.Format("Reboot failed: {0}", ex.Message));
+        this.Cursor = Cursors.Arrow;
+        m_bBusy = false;
+      }
     }
 
 
@@ -67,13 +76,22 @@ namespace ReleaseTools
 
     async void HalCommandExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      m_bBusy = true;
-      this.Cursor = Cursors.Wait;
-      SharedServices.UpdateStatusMessage("Sending halt command to the target");
-      await Task.Run(() => { SharedServices.Scp2.Halt(); });
-      this.Cursor = Cursors.Arrow;
-      SharedServices.UpdateStatusMessage("Done");
-      m_bBusy = false;
+      try
+      {
+        m_bBusy = true;
+        this.Cursor = Cursors.Wait;
+        SharedServices.UpdateStatusMessage("Sending halt command to the target");
+        await Task.Run(() => { SharedServices.Scp2.Halt(); });
+        this.Cursor = Cursors.Arrow;
+        SharedServices.UpdateStatusMessage("Done");
+        m_bBusy = false;
+      }
+      catch (Exception ex)
+      {
+        SharedServices.UpdateStatusMessage(string.Format("Halt failed: {0}", ex.Message));
+        this.Cursor = Cursors.Arrow;
+        m_bBusy = false;
+      }
     }
 
 
@@ -85,13 +103,22 @@ namespace ReleaseTools
 
     async void FormatCommandExecute(object sender, ExecutedRoutedEventArgs e)
     {
-      m_bBusy = true;
-      this.Cursor = Cursors.Wait;
-      SharedServices.UpdateStatusMessage("Formating SD card to ext4");
-      await Task.Run(() => { SharedServices.Scp2.FormatSdCardToExt4(); });
-      this.Cursor = Cursors.Arrow;
-      SharedServices.UpdateStatusMessage("Done");
-      m_bBusy = false;
+      try
+      {
+        m_bBusy = true;
+        this.Cursor = Cursors.Wait;
+        SharedServices.UpdateStatusMessage("Formating SD card to ext4");
+        await Task.Run(() => { SharedServices.Scp2.FormatSdCardToExt4(); });
+        this.Cursor = Cursors.Arrow;
+        SharedServices.UpdateStatusMessage("Done");
+        m_bBusy = false;
+      }
+      catch (Exception ex)
+      {
+        SharedServices.UpdateStatusMessage(string.Format("Formatting the SD card failed: {0}", ex.Message));
+        this.Cursor = Cursors.Arrow;
+        m_bBusy = false;
+      }
     }
 
     private void CanCreateStdFolders(object sender, CanExecuteRoutedEventArgs e)
@@ -102,13 +129,22 @@ namespace ReleaseTools
 
     async void CreateStdFoldersExecute(object sender, ExecutedRoutedEventArgs e)
     {
-      m_bBusy = true;
-      this.Cursor = Cursors.Wait;
-      SharedServices.UpdateStatusMessage("Creating standar folders on target SD filesystem");
-      await Task.Run(() => { SharedServices.Scp2.CreateFolderStructure(); });
-      this.Cursor = Cursors.Arrow;
-      SharedServices.UpdateStatusMessage("Done");
-      m_bBusy = false;
+      try
+      {
+        m_bBusy = true;
+        this.Cursor = Cursors.Wait;
+        SharedServices.UpdateStatusMessage("Creating standar folders on target SD filesystem");
+        await Task.Run(() => { SharedServices.Scp2.CreateFolderStructure(); });
+        this.Cursor = Cursors.Arrow;
+        SharedServices.UpdateStatusMessage("Done");
+        m_bBusy = false;
+      }
+      catch (Exception ex)
+      {
+        SharedServices.UpdateStatusMessage(string.Format("Creating the standard folders failed: {0}", ex.Message));
+        this.Cursor = Cursors.Arrow;
+        m_bBusy = false;
+      }
     }
 
     private void CanCreateBootEnvironment(object sender, CanExecuteRoutedEventArgs e)
@@ -132,6 +168,7 @@ namespace ReleaseTools
       // A single Read may return fewer bytes than requested; the buffer is sized to the full
       // resource length.
       bootFile.Read(bytes, 0, bytes.Length);
+      bootFile.Dispose();
       // Decoded as ASCII, so any non-ASCII byte in the script becomes '?'.
       string ascii = System.Text.Encoding.ASCII.GetString(bytes);
       // Written through a temp file because the upload takes a local path rather than a stream.
@@ -169,17 +206,26 @@ namespace ReleaseTools
 
     async void SetDateExecute(object sender, ExecutedRoutedEventArgs e)
     {
-      m_bBusy = true;
-      this.Cursor = Cursors.Wait;
-      SharedServices.UpdateStatusMessage("Sending current date and time to target");
-      // UTC, formatted as "yyyy.MM.dd-HH:mm:ss", e.g. 2 March 2024 at 14:05:09 becomes
-      // "2024.03.02-14:05:09". Formatting happens before the worker thread starts, so the time
-      // sent is the time of the click.
-      string curTime = DateTime.UtcNow.ToString("yyyy.MM.dd-HH:mm:ss");
-      await Task.Run(() => { SharedServices.Scp2.SetTime(curTime); });
-      this.Cursor = Cursors.Arrow;
-      SharedServices.UpdateStatusMessage("Done");
-      m_bBusy = false;
+      try
+      {
+        m_bBusy = true;
+        this.Cursor = Cursors.Wait;
+        SharedServices.UpdateStatusMessage("Sending current date and time to target");
+        // UTC, formatted as "yyyy.MM.dd-HH:mm:ss", e.g. 2 March 2024 at 14:05:09 becomes
+        // "2024.03.02-14:05:09". Formatting happens before the worker thread starts, so the time
+        // sent is the time of the click.
+        string curTime = DateTime.UtcNow.ToString("yyyy.MM.dd-HH:mm:ss");
+        await Task.Run(() => { SharedServices.Scp2.SetTime(curTime); });
+        this.Cursor = Cursors.Arrow;
+        SharedServices.UpdateStatusMessage("Done");
+        m_bBusy = false;
+      }
+      catch (Exception ex)
+      {
+        SharedServices.UpdateStatusMessage(string.Format("Setting the date and time failed: {0}", ex.Message));
+        this.Cursor = Cursors.Arrow;
+        m_bBusy = false;
+      }
     }
 
     /// <summary>

@@ -38,31 +38,40 @@ namespace ReleaseTools
     /// </summary>
     private async void UploadReleaseExecute(object sender, ExecutedRoutedEventArgs e)
     {
-      OpenFileDialog dlg = new OpenFileDialog();
-      if (dlg.ShowDialog() == true)
+      try
       {
-        m_bBusy = true;
-        this.Cursor = Cursors.Wait;
-
-        await Task.Run(() =>
+        OpenFileDialog dlg = new OpenFileDialog();
+        if (dlg.ShowDialog() == true)
         {
-          SharedServices.UpdateStatusMessage(string.Format("Uploading release {0}", dlg.FileName));
+          m_bBusy = true;
+          this.Cursor = Cursors.Wait;
 
-          // The destination is a folder; the file keeps its local name there.
-          if (!SharedServices.Scp2.UploadFile(dlg.FileName, "/mnt/sd/Releases/"))
+          await Task.Run(() =>
           {
-            SharedServices.UpdateStatusMessage("Upload release failed");
-            return;
-          }
+            SharedServices.UpdateStatusMessage(string.Format("Uploading release {0}", dlg.FileName));
 
-          SharedServices.UpdateStatusMessage("Activating release");
-          // Activates by file name only, matching the name given to the file on the target by the
-          // upload above.
-          SharedServices.Scp2.SetRelease(System.IO.Path.GetFileName(dlg.FileName));
+            // The destination is a folder; the file keeps its local name there.
+            if (!SharedServices.Scp2.UploadFile(dlg.FileName, "/mnt/sd/Releases/"))
+            {
+              SharedServices.UpdateStatusMessage("Upload release failed");
+              return;
+            }
 
-          SharedServices.UpdateStatusMessage("Done"); 
-        });
+            SharedServices.UpdateStatusMessage("Activating release");
+            // Activates by file name only, matching the name given to the file on the target by the
+            // upload above.
+            SharedServices.Scp2.SetRelease(System.IO.Path.GetFileName(dlg.FileName));
 
+            SharedServices.UpdateStatusMessage("Done"); 
+          });
+
+          this.Cursor = Cursors.Arrow;
+          m_bBusy = false;
+        }
+      }
+      catch (Exception ex)
+      {
+        SharedServices.UpdateStatusMessage(string.Format("Uploading the release failed: {0}", ex.Message));
         this.Cursor = Cursors.Arrow;
         m_bBusy = false;
       }
@@ -79,28 +88,37 @@ namespace ReleaseTools
     /// </summary>
     private async void ActivateReleaseExecute(object sender, ExecutedRoutedEventArgs e)
     {
-      ReleaseListWindow dlg = new ReleaseListWindow(false);
-      dlg.Title = "Activate Release";
-      dlg.Description = "Select a release from the list below and click OK to activate it";
-
-      if (dlg.ShowDialog() == true)
+      try
       {
-        if (string.IsNullOrEmpty(dlg.SelectedRelease))
-          return;
+        ReleaseListWindow dlg = new ReleaseListWindow(false);
+        dlg.Title = "Activate Release";
+        dlg.Description = "Select a release from the list below and click OK to activate it";
 
-        if (dlg.SelectedRelease == dlg.CurrentActiveRelease)
-          return;
-
-        m_bBusy = true;
-        this.Cursor = Cursors.Wait;
-        await Task.Run(() =>
+        if (dlg.ShowDialog() == true)
         {
-          SharedServices.UpdateStatusMessage(string.Format("Activating release {0}", dlg.SelectedRelease));
-          SharedServices.Scp2.SetRelease(dlg.SelectedRelease);
-        });
-        this.Cursor = Cursors.Arrow;
-        SharedServices.UpdateStatusMessage("Done");
+          if (string.IsNullOrEmpty(dlg.SelectedRelease))
+            return;
 
+          if (dlg.SelectedRelease == dlg.CurrentActiveRelease)
+            return;
+
+          m_bBusy = true;
+          this.Cursor = Cursors.Wait;
+          await Task.Run(() =>
+          {
+            SharedServices.UpdateStatusMessage(string.Format("Activating release {0}", dlg.SelectedRelease));
+            SharedServices.Scp2.SetRelease(dlg.SelectedRelease);
+          });
+          this.Cursor = Cursors.Arrow;
+          SharedServices.UpdateStatusMessage("Done");
+
+          m_bBusy = false;
+        }
+      }
+      catch (Exception ex)
+      {
+        SharedServices.UpdateStatusMessage(string.Format("Activating the release failed: {0}", ex.Message));
+        this.Cursor = Cursors.Arrow;
         m_bBusy = false;
       }
     }
@@ -112,37 +130,46 @@ namespace ReleaseTools
 
         private async void DownloadReleaseExecute(object sender, ExecutedRoutedEventArgs e)
         {
-            ReleaseListWindow dlg = new ReleaseListWindow(false);
-            dlg.Title = "Download Release";
-            dlg.Description = "Select a release from the list below and click OK to download it to your computer";
-
-            if (dlg.ShowDialog() == true)
+            try
             {
-                if (string.IsNullOrEmpty(dlg.SelectedRelease))
-                    return;
+                ReleaseListWindow dlg = new ReleaseListWindow(false);
+                dlg.Title = "Download Release";
+                dlg.Description = "Select a release from the list below and click OK to download it to your computer";
 
-                // Release names are relative to the Releases folder on the SD card.
-                string srcPath = string.Format("/mnt/sd/Releases/{0}", dlg.SelectedRelease);
-
-                SaveFileDialog saveDlg = new SaveFileDialog();
-                saveDlg.FileName = dlg.SelectedRelease;
-                saveDlg.DefaultExt = System.IO.Path.GetExtension(dlg.SelectedRelease);
-                saveDlg.Filter = "System Releases (.zip)|*.zip";
-
-                if (saveDlg.ShowDialog() == true)
+                if (dlg.ShowDialog() == true)
                 {
-                    m_bBusy = true;
-                    this.Cursor = Cursors.Wait;
-                    await Task.Run(() =>
-                    {
-                        SharedServices.UpdateStatusMessage(string.Format("Downloading release {0} to {1}", srcPath, saveDlg.FileName));
-                        SharedServices.Scp2.GetFile(srcPath, saveDlg.FileName);
-                    });
+                    if (string.IsNullOrEmpty(dlg.SelectedRelease))
+                        return;
 
-                    this.Cursor = Cursors.Arrow;
-                    SharedServices.UpdateStatusMessage("Done");
-                    m_bBusy = false;
+                    // Release names are relative to the Releases folder on the SD card.
+                    string srcPath = string.Format("/mnt/sd/Releases/{0}", dlg.SelectedRelease);
+
+                    SaveFileDialog saveDlg = new SaveFileDialog();
+                    saveDlg.FileName = dlg.SelectedRelease;
+                    saveDlg.DefaultExt = System.IO.Path.GetExtension(dlg.SelectedRelease);
+                    saveDlg.Filter = "System Releases (.zip)|*.zip";
+
+                    if (saveDlg.ShowDialog() == true)
+                    {
+                        m_bBusy = true;
+                        this.Cursor = Cursors.Wait;
+                        await Task.Run(() =>
+                        {
+                            SharedServices.UpdateStatusMessage(string.Format("Downloading release {0} to {1}", srcPath, saveDlg.FileName));
+                            SharedServices.Scp2.GetFile(srcPath, saveDlg.FileName);
+                        });
+
+                        this.Cursor = Cursors.Arrow;
+                        SharedServices.UpdateStatusMessage("Done");
+                        m_bBusy = false;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                SharedServices.UpdateStatusMessage(string.Format("Downloading the release failed: {0}", ex.Message));
+                this.Cursor = Cursors.Arrow;
+                m_bBusy = false;
             }
         }
 
@@ -158,36 +185,45 @@ namespace ReleaseTools
         /// </summary>
         private async void DeleteReleaseExecute(object sender, ExecutedRoutedEventArgs e)
         {
-            ReleaseListWindow dlg = new ReleaseListWindow(false);
-            dlg.Title = "Delete Release(s)";
-            dlg.MultiSelect = true;
-            dlg.Description = "Select one or more releases from the list below and click OK to delete them from the target";
-
-            if (dlg.ShowDialog() == true)
+            try
             {
-                if (dlg.SelectedFiles == null || dlg.SelectedFiles.Count == 0)
-                    return;
+                ReleaseListWindow dlg = new ReleaseListWindow(false);
+                dlg.Title = "Delete Release(s)";
+                dlg.MultiSelect = true;
+                dlg.Description = "Select one or more releases from the list below and click OK to delete them from the target";
 
-                m_bBusy = true;
-                this.Cursor = Cursors.Wait;
-                await Task.Run(() =>
+                if (dlg.ShowDialog() == true)
                 {
-                    foreach (string relFile in dlg.SelectedFiles)
+                    if (dlg.SelectedFiles == null || dlg.SelectedFiles.Count == 0)
+                        return;
+
+                    m_bBusy = true;
+                    this.Cursor = Cursors.Wait;
+                    await Task.Run(() =>
                     {
-                        SharedServices.UpdateStatusMessage(string.Format("Deleting release {0}", relFile));
-                        string relPath = string.Format("/mnt/sd/Releases/{0}", relFile);
-                        SharedServices.Scp2.DeleteFile(relPath);
-                        // The data folder is named after the release without its extension, with
-                        // '_' replaced by '?', e.g. "fw_1_2.zip" becomes "/mnt/sd/Data/fw?1?2".
-                        // The name is handed to the remote delete in that form.
-                        string dataFold = string.Format("/mnt/sd/Data/{0}", System.IO.Path.GetFileNameWithoutExtension(relFile).Replace('_', '?'));
-                        SharedServices.Scp2.DeleteFolderExact(dataFold);
-                    }
-                });
+                        foreach (string relFile in dlg.SelectedFiles)
+                        {
+                            SharedServices.UpdateStatusMessage(string.Format("Deleting release {0}", relFile));
+                            string relPath = string.Format("/mnt/sd/Releases/{0}", relFile);
+                            SharedServices.Scp2.DeleteFile(relPath);
+                            // The data folder is named after the release without its extension, with
+                            // '_' replaced by '?', e.g. "fw_1_2.zip" becomes "/mnt/sd/Data/fw?1?2".
+                            // The name is handed to the remote delete in that form.
+                            string dataFold = string.Format("/mnt/sd/Data/{0}", System.IO.Path.GetFileNameWithoutExtension(relFile).Replace('_', '?'));
+                            SharedServices.Scp2.DeleteFolderExact(dataFold);
+                        }
+                    });
 
+                    this.Cursor = Cursors.Arrow;
+                    SharedServices.UpdateStatusMessage("Done");
+
+                    m_bBusy = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SharedServices.UpdateStatusMessage(string.Format("Deleting releases failed: {0}", ex.Message));
                 this.Cursor = Cursors.Arrow;
-                SharedServices.UpdateStatusMessage("Done");
-
                 m_bBusy = false;
             }
         }
@@ -200,9 +236,16 @@ namespace ReleaseTools
 
         private void ShowInstalledReleasesExecute(object sender, ExecutedRoutedEventArgs e)
         {
-            ReleaseListWindow dlg = new ReleaseListWindow(false);
-            dlg.Title = "Installed Releases";
-            dlg.ShowDialog();          
+            try
+            {
+                ReleaseListWindow dlg = new ReleaseListWindow(false);
+                dlg.Title = "Installed Releases";
+                dlg.ShowDialog();          
+            }
+            catch (Exception ex)
+            {
+                SharedServices.UpdateStatusMessage(string.Format("Listing the releases failed: {0}", ex.Message));
+            }
         }
 
 
@@ -238,59 +281,68 @@ namespace ReleaseTools
     /// </summary>
     private async void DeleteDataExecute(object sender, ExecutedRoutedEventArgs e)
     {
-      ReleaseListWindow relDlg = new ReleaseListWindow(false);
-      relDlg.Title = "Delete Stored Data";
-      relDlg.MultiSelect = false;
-      relDlg.Description = "Select a release that you want to delete data from";
-
-      if (relDlg.ShowDialog() == true)
+      try
       {
-        if (string.IsNullOrEmpty(relDlg.SelectedRelease))
-          return;
+        ReleaseListWindow relDlg = new ReleaseListWindow(false);
+        relDlg.Title = "Delete Stored Data";
+        relDlg.MultiSelect = false;
+        relDlg.Description = "Select a release that you want to delete data from";
 
-        string selected_file = relDlg.SelectedRelease;
+        if (relDlg.ShowDialog() == true)
+        {
+          if (string.IsNullOrEmpty(relDlg.SelectedRelease))
+            return;
 
-        DeleteDataWindow delDlg = new DeleteDataWindow();
-        // Cancelling the category dialog aborts the operation before the busy state is set.
-        if (delDlg.ShowDialog() != true)
-          return;
+          string selected_file = relDlg.SelectedRelease;
 
-        m_bBusy = true;
-        this.Cursor = Cursors.Wait;
-        await Task.Run(() =>
-              {
-                SharedServices.UpdateStatusMessage(string.Format("Deleting stored data from {0}",selected_file ));
-                string dataFold = string.Format("/mnt/sd/Data/{0}", System.IO.Path.GetFileNameWithoutExtension(selected_file).Replace('_', '?'));
+          DeleteDataWindow delDlg = new DeleteDataWindow();
+          // Cancelling the category dialog aborts the operation before the busy state is set.
+          if (delDlg.ShowDialog() != true)
+            return;
 
-                if (delDlg.EventLog)
+          m_bBusy = true;
+          this.Cursor = Cursors.Wait;
+          await Task.Run(() =>
                 {
-                  SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/events",dataFold));
-                }
+                  SharedServices.UpdateStatusMessage(string.Format("Deleting stored data from {0}",selected_file ));
+                  string dataFold = string.Format("/mnt/sd/Data/{0}", System.IO.Path.GetFileNameWithoutExtension(selected_file).Replace('_', '?'));
 
-                // The database-changes option covers three separate folders.
-                if (delDlg.DbChanges)
-                {
-                  SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/motor_db", dataFold));
-                  SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/ar_db", dataFold));
-                  SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/dcdc_db", dataFold));
-                }
+                  if (delDlg.EventLog)
+                  {
+                    SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/events",dataFold));
+                  }
 
-                if (delDlg.FwFaultLogs)
-                {
-                  SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/fw_fault_logs", dataFold));
-                }
+                  // The database-changes option covers three separate folders.
+                  if (delDlg.DbChanges)
+                  {
+                    SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/motor_db", dataFold));
+                    SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/ar_db", dataFold));
+                    SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/dcdc_db", dataFold));
+                  }
 
-                // The software-fault option also clears motor_fault_logs.
-                if (delDlg.SwFaultLogs)
-                {
-                  SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/motor_fault_logs", dataFold));
-                  SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/sw_fault_logs", dataFold));
-                }
-              });
+                  if (delDlg.FwFaultLogs)
+                  {
+                    SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/fw_fault_logs", dataFold));
+                  }
 
+                  // The software-fault option also clears motor_fault_logs.
+                  if (delDlg.SwFaultLogs)
+                  {
+                    SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/motor_fault_logs", dataFold));
+                    SharedServices.Scp2.DeleteFolderContent(string.Format("{0}/sw_fault_logs", dataFold));
+                  }
+                });
+
+          this.Cursor = Cursors.Arrow;
+          SharedServices.UpdateStatusMessage("Done");
+
+          m_bBusy = false;
+        }
+      }
+      catch (Exception ex)
+      {
+        SharedServices.UpdateStatusMessage(string.Format("Deleting stored data failed: {0}", ex.Message));
         this.Cursor = Cursors.Arrow;
-        SharedServices.UpdateStatusMessage("Done");
-
         m_bBusy = false;
       }
     }
