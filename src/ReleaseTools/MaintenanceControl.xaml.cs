@@ -74,7 +74,7 @@ namespace ReleaseTools
       e.CanExecute = CanExecuteCommand();
     }
 
-    async void HalCommandExecuted(object sender, ExecutedRoutedEventArgs e)
+    async void HaltCommandExecuted(object sender, ExecutedRoutedEventArgs e)
     {
       try
       {
