@@ -46,7 +46,7 @@ namespace ReleaseTools
         private void OnButtonMouseEnter( object sender, MouseEventArgs e )
         {
             Button btn = sender as Button;
-            if ( (btn == null) || (btn.Command == null) || (btn.Command == null) ) { return; }
+            if ( (btn == null) || (btn.Command == null) ) { return; }
 
             RoutedUICommand cmd = btn.Command as RoutedUICommand;
             if (cmd == null) { return; }

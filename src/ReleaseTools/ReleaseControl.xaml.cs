@@ -256,7 +256,7 @@ namespace ReleaseTools
                 return;
 
             Button b = sender as Button;
-            if (b == null || b.Command == null ||  b.Command == null)
+            if (b == null || b.Command == null)
                 return;
 
             RoutedUICommand cmd = b.Command as RoutedUICommand;
